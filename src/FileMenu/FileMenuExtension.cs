@@ -375,17 +375,19 @@ namespace FileMenu
                 FileName = InstallDirectory + m_exePath
             };
             // Run the external process & wait briefly
-            Process proc = new Process
+            using (Process proc = new Process
             {
                 StartInfo = start
-            };
-            // Process.Start throws if the file cannot be started, and the exception is not caught
-            // here.
-            proc.Start();
+            })
+            {
+                // Process.Start throws if the file cannot be started, and the exception is not caught
+                // here.
+                proc.Start();
 
-            // Blocks the Explorer thread for at most 100 ms, then returns whether or not the
-            // process has exited. The started application keeps running afterwards.
-            proc.WaitForExit(100);
+                // Blocks the Explorer thread for at most 100 ms, then returns whether or not the
+                // process has exited. The started application keeps running afterwards.
+                proc.WaitForExit(100);
+            }
         }
     }
 }
