@@ -25,7 +25,7 @@ namespace FileMenu
         /// Set on every launch to the executable name only. InstallDirectory is prepended when the
         /// process starts.
         /// </summary>
-        private string m_exePath;
+        private string m_exeName;
 
         /// <summary>
         /// The path the menu was last built for. Click handlers read it later, so it must still
@@ -356,9 +356,9 @@ namespace FileMenu
         private void callStartyCSWithArgs(String args)
         {
             if (Environment.Is64BitOperatingSystem && File.Exists(InstallDirectory + StringTable.LoadString15()))
-                m_exePath = StringTable.LoadString15();
+                m_exeName = StringTable.LoadString15();
             else if (File.Exists(InstallDirectory + StringTable.LoadString16()))
-                m_exePath = StringTable.LoadString16();
+                m_exeName = StringTable.LoadString16();
             else
             {
                 MessageBox.Show(StringTable.LoadString17(),
@@ -372,7 +372,7 @@ namespace FileMenu
                 // Enter in the command line arguments, everything you would enter after the executable name itself
                 Arguments = args + StringTable.LoadString18() + currPath + StringTable.LoadString19(),
                 // Enter the executable to run, including the complete path
-                FileName = InstallDirectory + m_exePath
+                FileName = InstallDirectory + m_exeName
             };
             // Run the external process & wait briefly
             using (Process proc = new Process
