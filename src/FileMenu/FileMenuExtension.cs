@@ -137,7 +137,7 @@ namespace FileMenu
                     Text = StringTable.LoadString08(),
                     Image = ImageResources.ToolbarIcon6(),
                 };
-                toolStripMenuItemSrez.Click += new EventHandler(ProcessStart);
+                toolStripMenuItemSrez.Click += ProcessStart;
 
                 toolStripMenuItemComp.DropDownItems.Add(toolStripMenuItemSrez);
             }
